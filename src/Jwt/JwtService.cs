@@ -1,0 +1,31 @@
+using Microsoft.IdentityModel.Tokens;
+using System;
+using System.IdentityModel.Tokens.Jwt;
+using System.Text;
+using System.Security.Claims;
+
+namespace Nop.Plugin.Integrations.Api.Jwt
+{
+    public class JwtService
+    {
+        public string GenerateSecurityToken(string email)
+        {
+            var tokenHandler = new JwtSecurityTokenHandler();
+            // The HMAC key is the ASCII bytes of this literal, so any token validator must use the
+            // exact same bytes.
+            var key = Encoding.ASCII.GetBytes("REPLACE_WITH_YOUR_OWN_JWT_SIGNING_KEY_PLACEHOLDER");
+            var tokenDescriptor = new SecurityTokenDescriptor
+            {
+                Subject = new ClaimsIdentity(new Claim[]
+                    {
+                    new Claim(ClaimTypes.Email, email)
+                }),
+                Expires = DateTime.UtcNow.AddMinutes(Convert.ToDouble("1440")),
+                SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(key), SecurityAlgorithms.HmacSha256)
+            };
+
+            var token = tokenHandler.CreateToken(tokenDescriptor);
+            return tokenHandler.WriteToken(token);
+        }
+    }
+}
