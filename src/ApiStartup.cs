@@ -53,6 +53,11 @@ namespace Nop.Plugin.Integrations.Api
             {
                 File.WriteAllText(path1, JsonConvert.SerializeObject(new QBAuthModel { IsActive = false }));
             }
+
+            // The switch is read once here; only requests under /api pass the middleware.
+            var qbAuth = JsonConvert.DeserializeObject<QBAuthModel>(File.ReadAllText(path1));
+            application.UseWhen(context => context.Request.Path.StartsWithSegments("/api"),
+                api => api.UseMiddleware<ApiSwitchMiddleware>(qbAuth.IsActive));
         }
 
         public void ConfigureServices(IServiceCollection services, IConfiguration configuration)
