@@ -1,5 +1,5 @@
 // Stands in for the host's entities (Nop.Core.Domain.*): only the members the plug-in reads.
-// Each entity is a table of nop.db named after its class.
+// The host program makes a table of nop.db, named after its class, for each entity the plug-in queries.
 using Nop.Core;
 using System;
 
