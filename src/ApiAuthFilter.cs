@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Primitives;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
@@ -33,7 +34,9 @@ namespace Nop.Plugin.Integrations.Api
                 // token handler unchanged.
                 var authheader = context.HttpContext.Request.Headers["Authorization"].ToString().Replace("Bearer ", "");
                 var tokenHandler = new JwtSecurityTokenHandler();
-                var key = System.Text.Encoding.ASCII.GetBytes("JWT_SIGNING_KEY_PLACEHOLDER_0000000000000");
+                // The signing key is the host's setting Jwt:SigningKey, so a store can change it.
+                var _configuration = context.HttpContext.RequestServices.GetService(typeof(IConfiguration)) as IConfiguration;
+                var key = System.Text.Encoding.ASCII.GetBytes(_configuration["Jwt:SigningKey"]);
                 // Issuer and audience are not checked; only the signature and the expiry are.
                 var tokenValidationParameters = new TokenValidationParameters
                 {

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Configuration;
 using Microsoft.IdentityModel.Tokens;
 using System;
 using System.IdentityModel.Tokens.Jwt;
@@ -8,12 +9,19 @@ namespace Nop.Plugin.Integrations.Api.Jwt
 {
     public class JwtService
     {
+        private readonly IConfiguration _configuration;
+
+        public JwtService(IConfiguration configuration)
+        {
+            _configuration = configuration;
+        }
+
         public string GenerateSecurityToken(string email)
         {
             var tokenHandler = new JwtSecurityTokenHandler();
-            // The HMAC key is the ASCII bytes of this literal, so any token validator must use the
-            // exact same bytes.
-            var key = Encoding.ASCII.GetBytes("REPLACE_WITH_YOUR_OWN_JWT_SIGNING_KEY_PLACEHOLDER");
+            // The HMAC key is the ASCII bytes of the host's setting Jwt:SigningKey, so any token
+            // validator must use the exact same bytes.
+            var key = Encoding.ASCII.GetBytes(_configuration["Jwt:SigningKey"]);
             var tokenDescriptor = new SecurityTokenDescriptor
             {
                 Subject = new ClaimsIdentity(new Claim[]

@@ -57,6 +57,15 @@ namespace Nop.Plugin.Integrations.Api.Tests
         }
 
         [Fact]
+        public async Task ApiAuthFilterChecksTokensWithTheHostsSigningKey()
+        {
+            const string storeKey = "THIS_STORE_S_OWN_SIGNING_KEY_000000000000";
+            using var host = new StoreHost(switchOn: true, signingKey: storeKey).Filled();
+            Assert.Equal(HttpStatusCode.OK, (await Client(host, StoreHost.Token(key: storeKey)).GetAsync("/api/orders")).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await Client(host, StoreHost.Token()).GetAsync("/api/orders")).StatusCode);
+        }
+
+        [Fact]
         public async Task SwitchOffAtStartHidesTheApiButNotTheAdmin()
         {
             using var host = new StoreHost();

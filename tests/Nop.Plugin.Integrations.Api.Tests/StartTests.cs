@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
 using Nop.Data;
@@ -75,15 +76,16 @@ namespace Nop.Plugin.Integrations.Api.Tests
         }
 
         [Fact]
-        public void JwtServiceTokenCarriesTheEmailAndExpiresADayOn()
+        public void JwtServiceTokenIsSignedWithTheHostsKeyCarriesTheEmailAndExpiresADayOn()
         {
-            var token = new JwtService().GenerateSecurityToken("ann@example.com");
+            using var host = new StoreHost(signingKey: "THIS_STORE_S_OWN_SIGNING_KEY_000000000000");
+            var token = new JwtService(host.Services.GetRequiredService<IConfiguration>()).GenerateSecurityToken("ann@example.com");
 
             var principal = new JwtSecurityTokenHandler().ValidateToken(token, new TokenValidationParameters
             {
                 ValidateIssuer = false,
                 ValidateAudience = false,
-                IssuerSigningKey = new SymmetricSecurityKey(Encoding.ASCII.GetBytes("REPLACE_WITH_YOUR_OWN_JWT_SIGNING_KEY_PLACEHOLDER"))
+                IssuerSigningKey = new SymmetricSecurityKey(Encoding.ASCII.GetBytes("THIS_STORE_S_OWN_SIGNING_KEY_000000000000"))
             }, out var validated);
             Assert.Equal("ann@example.com", principal.FindFirst(ClaimTypes.Email).Value);
             Assert.InRange(validated.ValidTo, DateTime.UtcNow.AddMinutes(1439), DateTime.UtcNow.AddMinutes(1441));

@@ -13,7 +13,7 @@ namespace Nop.Plugin.Integrations.Api.Tests
 {
     /// <summary>
     /// The host program started on a new content root, with its appsettings.json and, when given,
-    /// a switch file that is there before the start.
+    /// a switch file that is there before the start and a signing key of its own.
     /// </summary>
     public class StoreHost : WebApplicationFactory<Program>
     {
@@ -23,8 +23,11 @@ namespace Nop.Plugin.Integrations.Api.Tests
 
         public string SwitchFile => Path.Combine(ContentRoot, "App_Data", "QBAuthKeys.json");
 
-        public StoreHost(bool? switchOn = null)
+        private readonly string _signingKey;
+
+        public StoreHost(bool? switchOn = null, string signingKey = null)
         {
+            _signingKey = signingKey;
             File.Copy(Path.Combine(AppContext.BaseDirectory, "appsettings.json"), Path.Combine(ContentRoot, "appsettings.json"));
             if (switchOn != null)
             {
@@ -33,7 +36,12 @@ namespace Nop.Plugin.Integrations.Api.Tests
             }
         }
 
-        protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseContentRoot(ContentRoot);
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            builder.UseContentRoot(ContentRoot);
+            if (_signingKey != null)
+                builder.UseSetting("Jwt:SigningKey", _signingKey);
+        }
 
         public void Sql(string sql) => Services.GetRequiredService<INopDataProvider>().ExecuteNonQueryAsync(sql).GetAwaiter().GetResult();
 
