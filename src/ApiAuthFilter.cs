@@ -27,12 +27,12 @@ namespace Nop.Plugin.Integrations.Api
         }
         public void OnAuthorization(AuthorizationFilterContext context)
         {
-            var authToken = context.HttpContext.Request.Headers;
-            if (authToken.ContainsKey("Authorization"))
+            var requestHeaders = context.HttpContext.Request.Headers;
+            if (requestHeaders.ContainsKey("Authorization"))
             {
                 // Only the "Bearer " prefix is stripped; a header without it is handed to the
                 // token handler unchanged.
-                var authheader = context.HttpContext.Request.Headers["Authorization"].ToString().Replace("Bearer ", "");
+                var authToken = context.HttpContext.Request.Headers["Authorization"].ToString().Replace("Bearer ", "");
                 var tokenHandler = new JwtSecurityTokenHandler();
                 // The signing key is the host's setting Jwt:SigningKey, so a store can change it.
                 var _configuration = context.HttpContext.RequestServices.GetService(typeof(IConfiguration)) as IConfiguration;
@@ -54,17 +54,17 @@ namespace Nop.Plugin.Integrations.Api
 
                     // The file is read again on every call, so changes to the switch take effect
                     // without a restart.
-                    string path1 = _webHostEnvironment.ContentRootPath + "/App_Data/QBAuthKeys.json";
-                    string filecontent = File.ReadAllText(path1);
-                    var data = JsonConvert.DeserializeObject<QBAuthModel>(filecontent);
-                    if (!data.IsActive)
+                    string switchFilePath = _webHostEnvironment.ContentRootPath + "/App_Data/QBAuthKeys.json";
+                    string filecontent = File.ReadAllText(switchFilePath);
+                    var qbAuth = JsonConvert.DeserializeObject<QBAuthModel>(filecontent);
+                    if (!qbAuth.IsActive)
                     {
                         context.Result = new UnauthorizedResult();
                     }
 
                     // ValidateToken throws on a bad signature, a malformed token or an expired
                     // lifetime, and the catch below turns that into 401.
-                    var claims = tokenHandler.ValidateToken(authheader, tokenValidationParameters, out SecurityToken validatedToken);
+                    var claims = tokenHandler.ValidateToken(authToken, tokenValidationParameters, out SecurityToken validatedToken);
                     // FindFirst returns null when a claim is absent, so .Value throws and the
                     // request ends as 401.
                     string clientId = claims.FindFirst(x => x.Type == "ClientId").Value;
@@ -80,7 +80,7 @@ namespace Nop.Plugin.Integrations.Api
                         context.Result = new UnauthorizedResult();
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     context.Result = new UnauthorizedResult();
                 }

@@ -46,16 +46,16 @@ namespace Nop.Plugin.Integrations.Api
                 END", Array.Empty<LinqToDB.Data.DataParameter>()).GetAwaiter().GetResult();
 
 
-            string path1 = _webHostEnvironment.ContentRootPath + "/App_Data/QBAuthKeys.json";
+            string switchFilePath = _webHostEnvironment.ContentRootPath + "/App_Data/QBAuthKeys.json";
             // An existing file is never overwritten, so an admin's on/off choice survives
             // restarts; a new install starts switched off.
-            if (!File.Exists(path1))
+            if (!File.Exists(switchFilePath))
             {
-                File.WriteAllText(path1, JsonConvert.SerializeObject(new QBAuthModel { IsActive = false }));
+                File.WriteAllText(switchFilePath, JsonConvert.SerializeObject(new QBAuthModel { IsActive = false }));
             }
 
             // The switch is read once here; only requests under /api pass the middleware.
-            var qbAuth = JsonConvert.DeserializeObject<QBAuthModel>(File.ReadAllText(path1));
+            var qbAuth = JsonConvert.DeserializeObject<QBAuthModel>(File.ReadAllText(switchFilePath));
             application.UseWhen(context => context.Request.Path.StartsWithSegments("/api"),
                 api => api.UseMiddleware<ApiSwitchMiddleware>(qbAuth.IsActive));
         }
