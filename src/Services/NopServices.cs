@@ -68,7 +68,6 @@ namespace Nop.Plugin.Integrations.Api.Services
         /// </summary>
         public CustomerOrder GetOrder(int orderId)
         {
-            CustomerOrder o = null;
             Debug.WriteLine(System.Environment.NewLine);
             Debug.WriteLine("Loading Order#: {0}", orderId);
             Debug.WriteLine(System.Environment.NewLine);
@@ -152,26 +151,23 @@ namespace Nop.Plugin.Integrations.Api.Services
             customerOrder.OrderNotes = orderNotes;
             // Blocks on the async plugin load with .Result, which is the pattern this service uses
             // for every data call.
-            var paymentDisplayName = _paymentPluginManager.LoadAllPluginsAsync().Result;
-            if (paymentDisplayName != null)
+            var paymentPlugins = _paymentPluginManager.LoadAllPluginsAsync().Result;
+            if (paymentPlugins != null)
             {
                 // Swaps the system name stored on the order for the plugin's friendly name when a
                 // loaded plugin matches. This changes the Order entity object handed back to the
                 // caller, and if nothing matches, the system name stays as it was.
-                var paymentName = paymentDisplayName.Select(x => x.PluginDescriptor).Where(x => x.SystemName == customerOrder.Order.PaymentMethodSystemName)?.FirstOrDefault()?.FriendlyName;
+                var paymentName = paymentPlugins.Select(x => x.PluginDescriptor).Where(x => x.SystemName == customerOrder.Order.PaymentMethodSystemName)?.FirstOrDefault()?.FriendlyName;
                 customerOrder.Order.PaymentMethodSystemName = paymentName ?? customerOrder.Order.PaymentMethodSystemName;
             }
             else
             {
-                var paymentDisplayName2 = _paymentPluginManager.LoadPluginBySystemNameAsync(nopOrder.PaymentMethodSystemName)?.Result;
-                customerOrder.Order.PaymentMethodSystemName = paymentDisplayName2 != null ? paymentDisplayName2.PluginDescriptor.FriendlyName : customerOrder.Order.PaymentMethodSystemName;
+                var paymentPlugin = _paymentPluginManager.LoadPluginBySystemNameAsync(nopOrder.PaymentMethodSystemName)?.Result;
+                customerOrder.Order.PaymentMethodSystemName = paymentPlugin != null ? paymentPlugin.PluginDescriptor.FriendlyName : customerOrder.Order.PaymentMethodSystemName;
             }
 
 
-
-            o = customerOrder;
-
-            return o;
+            return customerOrder;
         }
 
         /// <summary>
@@ -188,8 +184,7 @@ namespace Nop.Plugin.Integrations.Api.Services
             List<CustomerOrder> customerOrders = new List<CustomerOrder>();
             foreach (var order in orders)
             {
-                CustomerOrder nopOrder = null;
-                nopOrder = GetOrder(order.Id);
+                var nopOrder = GetOrder(order.Id);
                 if (nopOrder != null)
                 {
                     customerOrders.Add(nopOrder);
