@@ -28,7 +28,7 @@ namespace Nop.Plugin.Integrations.Api.Jwt
                     {
                     new Claim(ClaimTypes.Email, email)
                 }),
-                Expires = DateTime.UtcNow.AddMinutes(Convert.ToDouble("1440")),
+                Expires = DateTime.UtcNow.AddMinutes(1440),
                 SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(key), SecurityAlgorithms.HmacSha256)
             };
 
